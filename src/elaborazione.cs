@@ -149,7 +149,7 @@ namespace LanlaVex
 			{
 				// OnPippo is raised without a null check, so a subscriber must be attached before
 				// attivazione or the timer is used.
-				OnPippo("READ ERROR", "SelteDex_Path.txt");
+				OnPippo("READ ERROR", "LanlaVex_Config.txt");
 			}
 		}
 		
@@ -588,9 +588,8 @@ namespace LanlaVex
 		}
 		
 		/// <summary>
-		/// Integer division runs first, so only whole multiples of 20 count. For example, tempo 30
-		/// gives 30/20 = 1, and 1 * 1200000 = 1200000 ms (20 minutes). tempo 40 gives 2400000 ms.
-		/// Any tempo below 20 gives 0.
+		/// tempo is in minutes: tempo_millisecondi is 20 minutes, so tempo * 1200000 / 20 gives the
+		/// interval in ms. For example, tempo 30 gives 1800000 ms (30 minutes).
 		/// </summary>
 		public void attivazione_timer(int tempo)
 		{
@@ -598,7 +597,7 @@ namespace LanlaVex
 			Trace.WriteLine("Elaborazione - Attivazione_timer (" + tempo + ")");
 			clock.Enabled = true;
 			k = tempo;
-			k = k / 20 * tempo_millisecondi;
+			k = k * tempo_millisecondi / 20;
 			clock.Interval = k;
 			clock.Start();
 
