@@ -372,7 +372,7 @@ namespace LanlaVex
 			OnPippo("--- Elaboration started at " + ora_esecuzione.ToString(), "");
    			
    			// counter counts its 1 ms ticks into tempoIntercorso. It runs on a thread-pool thread
-   			// and is not stopped here.
+   			// and is disposed when the rewrite ends or stops on an error.
    			System.Timers.Timer counter = new System.Timers.Timer();
 			counter.Elapsed += new System.Timers.ElapsedEventHandler(counter_Elapsed);
 			counter.Interval = 1;
@@ -384,9 +384,10 @@ namespace LanlaVex
 				string path_di_lettura = path_stalker + path_files + files_da_caricare[i];
 				
 				// Caricamento, DA scrivRe e modifica
+				StreamReader input = null;
 				try
 				{
-					StreamReader input = new StreamReader(path_di_lettura);
+					input = new StreamReader(path_di_lettura);
 					linea = input.ReadLine();
 					vettore_globale.Clear();
 					
@@ -430,6 +431,10 @@ namespace LanlaVex
 				}
 				catch
 				{
+					// Il template resta chiuso anche se l'estrazione fallisce
+					if (input != null)
+						input.Close();
+					counter.Dispose();
 					OnPippo("READ ERROR", files_da_caricare[i]);
 					return;
 				}
@@ -449,10 +454,12 @@ namespace LanlaVex
 				}
 				catch
 				{
+					counter.Dispose();
 					OnPippo("WRITE ERROR", files_da_caricare[i]);
 					return;
 				}
 			}
+			counter.Dispose();
 			eseguito_una_volta = true;
 		}
 		

@@ -51,6 +51,15 @@ namespace LanlaVex
 			return oggetto.GetType().GetField(nome, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oggetto);
 		}
 
+		// Finita la riscrittura, e passato un tick già in coda, il contatore non conta più
+		private void verifica_contatore_fermo()
+		{
+			System.Threading.Thread.Sleep(250);
+			object contato = campo(motore, "tempoIntercorso");
+			System.Threading.Thread.Sleep(250);
+			Assert.Equal(contato, campo(motore, "tempoIntercorso"));
+		}
+
 		// Campi 1 e 2 di ogni riga di una lista di armi, come righe rientrate di due tab
 		private HashSet<string> coppie(string lista)
 		{
@@ -108,6 +117,7 @@ namespace LanlaVex
 			File.Move("fucili", modelli + "SelteDex_Rifle.txt");
 			File.Move("pistole", modelli + "SelteDex_Handgun.txt");
 			verifica_riscrittura(messaggi);
+			verifica_contatore_fermo();
 		}
 
 		[Fact]
@@ -154,6 +164,7 @@ namespace LanlaVex
 			Assert.Equal(errore, messaggi.Last());
 			// Solo i file prima dell'errore sono scritti
 			Assert.Equal(messaggi.Count(m => m.StartsWith("SUCCESS: ")), file_riscritti().Length);
+			verifica_contatore_fermo();
 		}
 	}
 }
