@@ -77,7 +77,6 @@ namespace LanlaVex
 		private Timer clock = new Timer();
 		private Timer timer = new Timer();
 		private int tempo_millisecondi = 1200000;
-		private int k;
 		
 		// Vettore contenente i file da caricare e riscrivere
 		private string[] files_da_caricare = {
@@ -603,9 +602,7 @@ namespace LanlaVex
 
 			Trace.WriteLine("Elaborazione - Attivazione_timer (" + tempo + ")");
 			clock.Enabled = true;
-			k = tempo;
-			k = k * tempo_millisecondi / 20;
-			clock.Interval = k;
+			clock.Interval = tempo * tempo_millisecondi / 20;
 			clock.Start();
 
 		}
