@@ -330,7 +330,7 @@ namespace LanlaVex
 			{
 				int valore_casuale_temporaneo = valore_casuale.Next(fucili_gauss.Count);
 				string stringa_temporanea = fucili_gauss[i].ToString();
-				fucili_gauss[i] = fucili_gauss[valore_casuale_temporaneo].ToString();
+				fucili_gauss[i] = fucili_gauss[valore_casuale_temporaneo];
 				fucili_gauss[valore_casuale_temporaneo] = stringa_temporanea;
 			}
 			// Scrambler su vettori Gaussiani pistole
@@ -338,7 +338,7 @@ namespace LanlaVex
 			{
 				int valore_casuale_temporaneo = valore_casuale.Next(pistole_gauss.Count);
 				string stringa_temporanea = pistole_gauss[i].ToString();
-				pistole_gauss[i] = pistole_gauss[valore_casuale_temporaneo].ToString();
+				pistole_gauss[i] = pistole_gauss[valore_casuale_temporaneo];
 				pistole_gauss[valore_casuale_temporaneo] = stringa_temporanea;
 			}
 			// Scrambler su vettori Equiprobabili fucili
@@ -346,7 +346,7 @@ namespace LanlaVex
 			{
 				int valore_casuale_temporaneo = valore_casuale.Next(fucili_equi.Count);
 				string stringa_temporanea = fucili_equi[i].ToString();
-				fucili_equi[i] = fucili_equi[valore_casuale_temporaneo].ToString();
+				fucili_equi[i] = fucili_equi[valore_casuale_temporaneo];
 				fucili_equi[valore_casuale_temporaneo] = stringa_temporanea;
 			}
 			// Scrambler su vettori Equiprobabili pistole
@@ -354,7 +354,7 @@ namespace LanlaVex
 			{
 				int valore_casuale_temporaneo = valore_casuale.Next(pistole_equi.Count);
 				string stringa_temporanea = pistole_equi[i].ToString();
-				pistole_equi[i] = pistole_equi[valore_casuale_temporaneo].ToString();
+				pistole_equi[i] = pistole_equi[valore_casuale_temporaneo];
 				pistole_equi[valore_casuale_temporaneo] = stringa_temporanea;
 			}
 		}
@@ -494,7 +494,7 @@ namespace LanlaVex
 						massimo = fucili_very_common.Count;
 						fucile = valore_casuale_fucile.Next(massimo);
 						estratto_fucile = fucili_very_common[fucile].ToString();
-						return estratto_fucile.ToString();
+						return estratto_fucile;
 					}
 					
 					if (casuale_generale >= 7 &&  casuale_generale <= 10)
@@ -502,7 +502,7 @@ namespace LanlaVex
 						massimo = fucili_common.Count;
 						fucile = valore_casuale_fucile.Next(massimo);
 						estratto_fucile = fucili_common[fucile].ToString();
-						return estratto_fucile.ToString();
+						return estratto_fucile;
 					}
 					
 					if ( casuale_generale >= 4 && casuale_generale <= 6 )
@@ -510,7 +510,7 @@ namespace LanlaVex
 						massimo = fucili_uncommon.Count;
 						fucile = valore_casuale_fucile.Next(massimo);
 						estratto_fucile = fucili_uncommon[fucile].ToString();
-						return estratto_fucile.ToString();
+						return estratto_fucile;
 					}
 					
 					if ( casuale_generale == 3 || casuale_generale == 2 )
@@ -518,13 +518,13 @@ namespace LanlaVex
 						massimo = fucili_rare.Count;
 						fucile = valore_casuale_fucile.Next(massimo);
 						estratto_fucile = fucili_rare[fucile].ToString();
-						return estratto_fucile.ToString();
+						return estratto_fucile;
 					}
 	
 					massimo = fucili_very_rare.Count;
 					fucile = valore_casuale_fucile.Next(massimo);
 					estratto_fucile = fucili_very_rare[fucile].ToString();
-					return estratto_fucile.ToString();
+					return estratto_fucile;
 				}
 				else
 				{
@@ -547,7 +547,7 @@ namespace LanlaVex
 						massimo = pistole_very_common.Count;
 						pistola = valore_casuale_pistola.Next(massimo);
 						estratto_pistola = pistole_very_common[pistola].ToString();
-						return estratto_pistola.ToString();
+						return estratto_pistola;
 					}
 					
 					if (casuale_generale >= 7 &&  casuale_generale <= 10)
@@ -555,7 +555,7 @@ namespace LanlaVex
 						massimo = pistole_common.Count;
 						pistola = valore_casuale_pistola.Next(massimo);
 						estratto_pistola = pistole_common[pistola].ToString();
-						return estratto_pistola.ToString();
+						return estratto_pistola;
 					}
 					
 					if ( casuale_generale >= 4 && casuale_generale <= 6 )
@@ -563,7 +563,7 @@ namespace LanlaVex
 						massimo = pistole_uncommon.Count;
 						pistola = valore_casuale_pistola.Next(massimo);
 						estratto_pistola = pistole_uncommon[pistola].ToString();
-						return estratto_pistola.ToString();
+						return estratto_pistola;
 					}
 					
 					if ( casuale_generale == 2 || casuale_generale == 3 )
@@ -571,13 +571,13 @@ namespace LanlaVex
 						massimo = pistole_rare.Count;
 						pistola = valore_casuale_pistola.Next(massimo);
 						estratto_pistola = pistole_rare[pistola].ToString();
-						return estratto_pistola.ToString();
+						return estratto_pistola;
 					}
 	
 					massimo = pistole_very_rare.Count;
 					pistola = valore_casuale_pistola.Next(massimo);
 					estratto_pistola = pistole_very_rare[pistola].ToString();
-					return estratto_pistola.ToString();
+					return estratto_pistola;
 				}
 				else
 				{
