@@ -13,8 +13,8 @@ namespace LanlaVex
 	{
 		private string cartella_prova = Path.Combine(Path.GetTempPath(), "lanlavex_" + Guid.NewGuid().ToString("N"));
 		private string cartella_originale = Directory.GetCurrentDirectory();
-		private string modelli = "game/Gamedata/___SelteDex___/";
-		private string uscita = "game/Gamedata/Config/gameplay/";
+		private const string modelli = "game/Gamedata/___SelteDex___/";
+		private const string uscita = "game/Gamedata/Config/gameplay/";
 		private elaborazione motore = new elaborazione();
 		private List<string> messaggi = new List<string>();
 
@@ -150,10 +150,10 @@ namespace LanlaVex
 
 		[Theory]
 		[InlineData("c:/LanlaVex_Config.txt", "READ ERROR LanlaVex_Config.txt")]
-		[InlineData("game/Gamedata/___SelteDex___/SelteDex_Rifle.txt", "READ ERROR SelteDex_Rifle.txt")]
-		[InlineData("game/Gamedata/___SelteDex___/SelteDex_Handgun.txt", "READ ERROR SelteDex_Handgun.txt")]
-		[InlineData("game/Gamedata/___SelteDex___/character_desc_escape.xml", "READ ERROR character_desc_escape.xml")]
-		[InlineData("game/Gamedata/Config/gameplay", "WRITE ERROR character_desc_aes.xml")]
+		[InlineData(modelli + "SelteDex_Rifle.txt", "READ ERROR SelteDex_Rifle.txt")]
+		[InlineData(modelli + "SelteDex_Handgun.txt", "READ ERROR SelteDex_Handgun.txt")]
+		[InlineData(modelli + "character_desc_escape.xml", "READ ERROR character_desc_escape.xml")]
+		[InlineData(uscita, "WRITE ERROR character_desc_aes.xml")]
 		public void errori_fermano_la_riscrittura(string da_togliere, string errore)
 		{
 			if (Directory.Exists(da_togliere))
